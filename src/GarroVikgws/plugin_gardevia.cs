@@ -141,6 +141,7 @@ namespace plugins
                         resp = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><ConsultarLoteRpsResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><Situacao>4</Situacao><ListaNfse><CompNfse><Nfse versao=\"2.00\"><InfNfse><Numero>" + numeroNota + "</Numero><CodigoVerificacao>" + codigoVerificacao + "</CodigoVerificacao><DataEmissao>" + dataEmissao + "</DataEmissao><DeclaracaoPrestacaoServico><InfDeclaracaoPrestacaoServico><Rps><IdentificacaoRps><Numero>" + numeroRps + "</Numero><Serie>RPS</Serie><Tipo>1</Tipo></IdentificacaoRps><DataEmissao>" + dataEmissao + "</DataEmissao> <Status>0</Status></Rps><Competencia>" + dataEmissao + "</Competencia></InfDeclaracaoPrestacaoServico></DeclaracaoPrestacaoServico></InfNfse></Nfse></CompNfse></ListaNfse></ConsultarLoteRpsResposta>";
                         string dadosNota = Funcoes.FunGenericas.BuscaChaveConfigurador(envio) + "|" + codigoVerificacao; 
                         GravaRetornoConsultarLote(dadosNota, chave + numeroNota);
+                        GravaRetornoConsultarLote(resp, chave + ".nfse" + numeroNota);
                     }
 
                     chave = MontaChaveRps(chave, envio.ComplementoRps[0].IdentificacaoRps.Numero);
@@ -214,7 +215,7 @@ namespace plugins
             Log.WriteLine("plugin_gardevia BeltaroConsultarNfse " + VERSAO);
 
             string consultaNfse = "";
-            string chave = envio.ConsultarNfseFaixaEnvio.Prestador.CpfCnpj.Item  + TiraZeroString(envio.ConsultarNfseFaixaEnvio.Faixa.NumeroNfseInicial.Substring(4));
+            string chave = envio.ConsultarNfseFaixaEnvio.Prestador.CpfCnpj.Item  + ".nfse" + TiraZeroString(envio.ConsultarNfseFaixaEnvio.Faixa.NumeroNfseInicial.Substring(4));
             
             Log.WriteLine("chave = " + chave);
             try
