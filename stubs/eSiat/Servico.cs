@@ -11,7 +11,7 @@ using System.Xml.Linq;
 
 namespace eSiat
 {
-    public class Nota
+    internal class Nota
     {
         public string Rps;
         public string CodVer;
@@ -31,13 +31,12 @@ namespace eSiat
             Thread.Sleep(Timeout.Infinite);
         }
 
-        public static HttpListener Inicia(int porta)
+        public static void Inicia(int porta)
         {
             HttpListener listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + porta + "/wsgarrovik/");
             listener.Start();
             new Thread(() => { while (listener.IsListening) Atende(listener.GetContext()); }) { IsBackground = true }.Start();
-            return listener;
         }
 
         private static void Atende(HttpListenerContext contexto)
