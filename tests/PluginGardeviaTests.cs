@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Xml.Linq;
 using System.Xml.Serialization;
 using nfsecomum;
 using nfsetipos;
@@ -95,6 +97,33 @@ public class PluginGardeviaTests : IDisposable
     public void EnviarLoteRpsRespondeProtocolo()
     {
         Assert.Contains("<Protocolo>11222333000181.rps1</Protocolo>", Envia());
+    }
+
+    [Fact]
+    public void EnviarLoteRpsComDoisRpsLevaOsComplementosDeCadaUm()
+    {
+        BeltaroEnviarLoteRpsEnvio envio = Carrega<BeltaroEnviarLoteRpsEnvio>("enviar.xml"), segundo = Carrega<BeltaroEnviarLoteRpsEnvio>("enviar.xml");
+        foreach (tcIdentificacaoRps ident in new[] { segundo.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps, segundo.ComplementoRps[0].IdentificacaoRps, segundo.ComplementoServicos[0].IdentificacaoRps })
+            ident.Numero = "2";
+        segundo.ComplementoRps[0].InscricaoEstadualTomador = "IE-DOIS";
+        envio.EnviarLoteRpsEnvio.LoteRps.InscricaoMunicipal = inscricao;
+        envio.EnviarLoteRpsEnvio.LoteRps.QuantidadeRps = 2;
+        envio.EnviarLoteRpsEnvio.LoteRps.ListaRps = new[] { envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0], segundo.EnviarLoteRpsEnvio.LoteRps.ListaRps[0] };
+        envio.ComplementoRps = new[] { envio.ComplementoRps[0], segundo.ComplementoRps[0] };
+        envio.ComplementoServicos = new[] { envio.ComplementoServicos[0], segundo.ComplementoServicos[0] };
+
+        // the lote as converted for eSiat is in the plug-in's log
+        TextWriter erro = Console.Error;
+        StringWriter log = new StringWriter();
+        Console.SetError(log);
+        string resposta = "";
+        try { plugin.BeltaroEnviarLoteRps(envio, url, null, ref resposta); }
+        finally { Console.SetError(erro); }
+        string texto = log.ToString();
+        int inicio = texto.IndexOf("<?xml", texto.IndexOf("ENVIO convertido"));
+        XElement rps2 = XDocument.Parse(texto.Substring(inicio, texto.IndexOf("ENVIO assinado") - inicio)).Descendants("tcInfRps").ElementAt(1);
+        Assert.Equal("IE-DOIS", (string)rps2.Element("tsInsEstTmd"));
+        Assert.Equal(new[] { "1" }, rps2.Descendants("tsSeqItem").Select(seq => (string)seq));
     }
 
     [Fact]

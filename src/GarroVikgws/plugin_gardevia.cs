@@ -324,7 +324,7 @@ namespace plugins
                 #region "Tomador"
                 nfsetipos.tcDadosTomador tomador = infDeclaracao.Tomador;
                 xml.Items[0].tcRps[i].tsNumDocTmd = tomador.IdentificacaoTomador.CpfCnpj.Item;
-                xml.Items[0].tcRps[i].tsInsEstTmd = (origEnvio.ComplementoRps[0].InscricaoEstadualTomador != null && !origEnvio.ComplementoRps[0].InscricaoEstadualTomador.Equals(""))?  origEnvio.ComplementoRps[0].InscricaoEstadualTomador: "";
+                xml.Items[0].tcRps[i].tsInsEstTmd = (correspondenteRps.InscricaoEstadualTomador != null && !correspondenteRps.InscricaoEstadualTomador.Equals(""))?  correspondenteRps.InscricaoEstadualTomador: "";
                 if (tomador.IdentificacaoTomador.InscricaoMunicipal == null)
                 {
                     xml.Items[0].tcRps[i].tsInsMunTmd = "";
@@ -436,30 +436,33 @@ namespace plugins
                 #endregion
 
                 xml.Items[0].tcRps[i].tcItensRps = new nfse_gardevia_enviarloterps.tcLoteRpsTcRpsTcInfRpsTcItensRpsTcItemRps[origEnvio.ComplementoServicos.Length];
+                int k = 0;
                 for (int j = 0; j < origEnvio.ComplementoServicos.Length; j++)
                 {
                     nfsetipos.tcIdentificacaoRps servId = origEnvio.ComplementoServicos[j].IdentificacaoRps;
                     if (servId.Numero.Equals(rps.IdentificacaoRps.Numero) && servId.Serie.Equals(rps.IdentificacaoRps.Serie) && servId.Tipo.Equals(rps.IdentificacaoRps.Tipo))
                     {
-                        xml.Items[0].tcRps[i].tcItensRps[j] = new nfse_gardevia_enviarloterps.tcLoteRpsTcRpsTcInfRpsTcItensRpsTcItemRps();
+                        xml.Items[0].tcRps[i].tcItensRps[k] = new nfse_gardevia_enviarloterps.tcLoteRpsTcRpsTcInfRpsTcItensRpsTcItemRps();
                       
-                        xml.Items[0].tcRps[i].tcItensRps[j].tsDesSvc = origEnvio.ComplementoServicos[j].Servico.Discriminacao;
-                        xml.Items[0].tcRps[i].tcItensRps[j].tsSeqItem = (j+1).ToString();
+                        xml.Items[0].tcRps[i].tcItensRps[k].tsDesSvc = origEnvio.ComplementoServicos[j].Servico.Discriminacao;
+                        xml.Items[0].tcRps[i].tcItensRps[k].tsSeqItem = (k+1).ToString();
 
                         decimal descontosServ = origEnvio.ComplementoServicos[j].Servico.Valores.DescontoCondicionado + origEnvio.ComplementoServicos[j].Servico.Valores.DescontoIncondicionado;
 
                         if (descontosServ > 0)
                         {
-                            xml.Items[0].tcRps[i].tcItensRps[j].tsQdeSvc = "1";
-                            xml.Items[0].tcRps[i].tcItensRps[j].tsVlrUnt = origEnvio.ComplementoServicos[j].Servico.Valores.ValorServicos.ToString("N2");
+                            xml.Items[0].tcRps[i].tcItensRps[k].tsQdeSvc = "1";
+                            xml.Items[0].tcRps[i].tcItensRps[k].tsVlrUnt = origEnvio.ComplementoServicos[j].Servico.Valores.ValorServicos.ToString("N2");
                         }
                         else
                         {
-                            xml.Items[0].tcRps[i].tcItensRps[j].tsQdeSvc = origEnvio.ComplementoServicos[j].Quantidade.ToString();
-                            xml.Items[0].tcRps[i].tcItensRps[j].tsVlrUnt = origEnvio.ComplementoServicos[j].ValorUnitario.ToString("N2");
+                            xml.Items[0].tcRps[i].tcItensRps[k].tsQdeSvc = origEnvio.ComplementoServicos[j].Quantidade.ToString();
+                            xml.Items[0].tcRps[i].tcItensRps[k].tsVlrUnt = origEnvio.ComplementoServicos[j].ValorUnitario.ToString("N2");
                         }
+                        k++;
                     }
                 }
+                Array.Resize(ref xml.Items[0].tcRps[i].tcItensRps, k);
             }
 
             return xml;
