@@ -510,7 +510,7 @@ namespace plugins
         }
         private string FormataDate(string date)
         {
-            return (date.Substring(6, 4) + date.ToString().Substring(3, 2) + date.ToString().Substring(0, 2));
+            return (date.Substring(6, 4) + date.Substring(3, 2) + date.Substring(0, 2));
         }
         private string RetornaDadosNota(string chave)
         {
@@ -527,7 +527,7 @@ namespace plugins
             }
             return dadosNota;
         }
-        private bool vericaRpsMaiorRpsArq(string rps, string ultimoRpsArq)
+        private bool verificaRpsMaiorRpsArq(string rps, string ultimoRpsArq)
         {
             int rpsOrigem = Convert.ToInt32(rps);
             int rpsArquivo = Convert.ToInt32(ultimoRpsArq);
@@ -563,8 +563,7 @@ namespace plugins
 
                 }
             }
-            bool booRpsMaiorRPsArq = vericaRpsMaiorRpsArq(numrps, ultimoRpsArq);
-            if (booRpsMaiorRPsArq)
+            if (verificaRpsMaiorRpsArq(numrps, ultimoRpsArq))
             {
                 return RetornaErroArq(numrps, ultimoRpsArq);
             }
